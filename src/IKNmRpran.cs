@@ -21,8 +21,8 @@ namespace KNmRpranBD
         /// </summary>
         void Set_Appserver(string valueA ,string valueB);
         /// <summary>
-        /// A return of 1 means the login failed. A connection failure returns 0 with the error text
-        /// in p_txtError.
+        /// A return of 1 means the login failed. A connection failure also returns 1, with the error
+        /// text in p_txtError.
         /// </summary>
         int ProgramLogin(object p_data_in, out object p_data_out, out string p_txtError);
         int Generic(object pDataIN, out object pDataOUT);

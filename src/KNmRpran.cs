@@ -52,9 +52,8 @@ namespace KNmRpranBD
         void InicializaServer()
         {
             this.Set_Appserver(this.g_valueA, this.g_valueB);
-            // A login result of 1 is treated as failure and the server's error text is raised. A
-            // connection failure during this login makes ProgramLogin return 0 instead, so no
-            // exception is thrown here.
+            // A login result of 1 is treated as failure and the error text is raised. A connection
+            // failure during this login also makes ProgramLogin return 1.
             if (ProgramLogin(this.g_data_in, out g_data_out, out g_Txterror) == 1)
                 throw new COMException(g_Txterror);
 
@@ -65,7 +64,9 @@ namespace KNmRpranBD
             g_valueA = valueA;
             g_valueB = valueB;
 
-                // Replaces the channel without closing the previous one.
+                // Aborts the previous channel before it is replaced.
+                if (com != null)
+                    ((IClientChannel)com).Abort();
                 com = new ServiceWrapper<IKNmRpranWCF>(valueA, valueB).Channel;
 
         }
@@ -332,13 +333,13 @@ namespace KNmRpranBD
             {
                 p_data_out = 0;
                 p_txtError = e.Message;
-                return 0;
+                return 1;
             }
             catch (TimeoutException e)
             {
                 p_data_out = 0;
                 p_txtError = e.Message;
-                return 0;
+                return 1;
             }
             catch (Exception e)
             {
@@ -574,7 +575,16 @@ namespace KNmRpranBD
                 return;
             }
 
-            channel.Close();
+            // Close throws when the server is unreachable or slow, so the channel is aborted then.
+            try
+            {
+                channel.Close();
+            }
+            catch (Exception)
+            {
+                channel.Abort();
+                throw;
+            }
         }
 
     }

@@ -90,13 +90,13 @@ namespace KNmRpranBD.Tests
         }
 
         [Fact]
-        public void ProgramLogin_ConConexionPerdidaDevuelveCeroYElError()
+        public void ProgramLogin_ConConexionPerdidaDevuelveUnoYElError()
         {
             Entrar();
             Reiniciar();
             object datos;
             string error;
-            Assert.Equal(0, Entrar("ana", out datos, out error));
+            Assert.Equal(1, Entrar("ana", out datos, out error));
             Assert.Equal(0, datos);
             Assert.False(string.IsNullOrEmpty(error));
         }
