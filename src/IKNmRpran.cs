@@ -19,7 +19,7 @@ namespace KNmRpranBD
         /// Must be called before any other member, because it creates the service channel that
         /// every other call uses.
         /// </summary>
-        void Set_Appserver(string valueA ,string valueB);
+        void Set_Appserver(string servidor, string puerto);
         /// <summary>
         /// A return of 1 means the login failed. A connection failure also returns 1, with the error
         /// text in p_txtError.

@@ -37,9 +37,9 @@ namespace KNmRpranBD
         [ComVisible(false)]
         private string g_Txterror;
         [ComVisible(false)]
-        private string g_valueA;
+        private string g_servidor;
         [ComVisible(false)]
-        private string g_valueB;
+        private string g_puerto;
 
         public KNmRpran()
         {
@@ -51,7 +51,7 @@ namespace KNmRpranBD
         /// </summary>
         void InicializaServer()
         {
-            this.Set_Appserver(this.g_valueA, this.g_valueB);
+            this.Set_Appserver(this.g_servidor, this.g_puerto);
             // A login result of 1 is treated as failure and the error text is raised. A connection
             // failure during this login also makes ProgramLogin return 1.
             if (ProgramLogin(this.g_data_in, out g_data_out, out g_Txterror) == 1)
@@ -59,15 +59,15 @@ namespace KNmRpranBD
 
         }
 
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string servidor, string puerto)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_servidor = servidor;
+            g_puerto = puerto;
 
                 // Aborts the previous channel before it is replaced.
                 if (com != null)
                     ((IClientChannel)com).Abort();
-                com = new ServiceWrapper<IKNmRpranWCF>(valueA, valueB).Channel;
+                com = new ServiceWrapper<IKNmRpranWCF>(servidor, puerto).Channel;
 
         }
 

@@ -4,16 +4,16 @@ namespace KactusDiscovery
 {
     /// <summary>
     /// Abre un canal de sesión del contrato T hacia el servidor de aplicaciones en
-    /// net.tcp://{valueA}:{valueB}/{nombre del contrato}.
+    /// net.tcp://{servidor}:{puerto}/{nombre del contrato}.
     /// </summary>
     public class ServiceWrapper<T>
     {
         /// <summary>
-        /// valueA es el host del servidor de aplicaciones y valueB su puerto.
+        /// Host y puerto del servidor de aplicaciones.
         /// </summary>
-        public ServiceWrapper(string valueA, string valueB)
+        public ServiceWrapper(string servidor, string puerto)
         {
-            var direccion = new EndpointAddress("net.tcp://" + valueA + ":" + valueB + "/" + typeof(T).Name);
+            var direccion = new EndpointAddress("net.tcp://" + servidor + ":" + puerto + "/" + typeof(T).Name);
             Channel = new ChannelFactory<T>(new NetTcpBinding(SecurityMode.None), direccion).CreateChannel();
         }
 
