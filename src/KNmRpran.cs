@@ -90,14 +90,14 @@ namespace KNmRpranBD
                 // Retries exactly once. A second connection or timeout failure inside this catch
                 // block escapes as the raw WCF exception, not as a COMException.
                 InicializaServer();
-                var erroDelta = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return erroDelta == null ? DBNull.Value : erroDelta;
+                var retValue = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                return retValue == null ? DBNull.Value : retValue;
             }
             catch (TimeoutException)
             {
                 InicializaServer();
-                var erroDelta = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                return erroDelta == null ? DBNull.Value : erroDelta;
+                var retValue = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
+                return retValue == null ? DBNull.Value : retValue;
             }
             catch (Exception e)
             {
@@ -149,16 +149,16 @@ namespace KNmRpranBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                var erroRecord = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref myParams, ref OwnerData);
+                var retValue = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref myParams, ref OwnerData);
                 Params = "";
-                return erroRecord;
+                return retValue;
             }
             catch (TimeoutException)
             {
                 InicializaServer();
-                var erroRecord = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref myParams, ref OwnerData);
+                var retValue = com.AS_GetRecords(ProviderName, Count, out RecsOut, Options, CommandText, ref myParams, ref OwnerData);
                 Params = "";
-                return erroRecord;
+                return retValue;
             }
             catch (Exception e)
             {
