@@ -124,7 +124,7 @@ namespace KNmRpranBD
 
             // The service contract requires object[], so a scalar is wrapped. For example, Params
             // = 5 is sent as { 5 }.
-            if (Params is Object[] && !(Params is DBNull))
+            if (Params is Object[])
             {
                 myParams = (object[])Params;
             }
@@ -319,9 +319,8 @@ namespace KNmRpranBD
                 // Stored before the call so a reconnect can replay the same credentials, even if
                 // this login fails.
                 g_data_in = p_data_in;
-                object[] p_dataIN = (object[])p_data_in;
                 object[] p_DataOUT;
-                var retValue = com.ProgramLogin(p_dataIN, out p_DataOUT, out p_txtError);
+                var retValue = com.ProgramLogin((object[])p_data_in, out p_DataOUT, out p_txtError);
                 p_data_out = p_DataOUT;
                 return retValue;
             }
@@ -440,9 +439,8 @@ namespace KNmRpranBD
         {
             try
             {
-                object[] p_ArrPrograma = (object[])pArrPrograma;
                 object[] p_DataOUT;
-                com.BuscarPathProgramaArreglo(p_ArrPrograma, pStParams, pStTipUsua, pStCodUsua, out p_DataOUT);
+                com.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out p_DataOUT);
                 pDataOUT = p_DataOUT;
             }
             catch (FaultException e)
@@ -468,9 +466,7 @@ namespace KNmRpranBD
             try
             {
 
-                object[] p_pDataIN = (object[])pDataIN;
-                var retValue = com.GenerarRMT(p_pDataIN);
-                return retValue;
+                return com.GenerarRMT((object[])pDataIN);
 
             }
             catch (FaultException e)
@@ -495,8 +491,7 @@ namespace KNmRpranBD
         {
             try
             {
-                object[] p_pDataIN = (object[])pDataIN;
-                com.AsignaEmpresa(p_pDataIN);
+                com.AsignaEmpresa((object[])pDataIN);
             }
             catch (FaultException e)
             {
@@ -520,9 +515,8 @@ namespace KNmRpranBD
         {
             try
             {
-                object[] p_pDataIN = (object[])pDataIN;
                 object[] p_DataOUT;
-                var retValue = com.EjecutarSQL(p_pDataIN, out p_DataOUT, out pStError);
+                var retValue = com.EjecutarSQL((object[])pDataIN, out p_DataOUT, out pStError);
                 pDataOUT = p_DataOUT;
                 return retValue;
             }
@@ -533,18 +527,16 @@ namespace KNmRpranBD
             catch (CommunicationException)
             {
                 InicializaServer();
-                object[] p_pDataIN = (object[])pDataIN;
                 object[] p_DataOUT;
-                int retValue = com.EjecutarSQL(p_pDataIN, out p_DataOUT, out pStError);
+                int retValue = com.EjecutarSQL((object[])pDataIN, out p_DataOUT, out pStError);
                 pDataOUT = p_DataOUT;
                 return retValue;
             }
             catch (TimeoutException)
             {
                 InicializaServer();
-                object[] p_pDataIN = (object[])pDataIN;
                 object[] p_DataOUT;
-                int retValue = com.EjecutarSQL(p_pDataIN, out p_DataOUT, out pStError);
+                int retValue = com.EjecutarSQL((object[])pDataIN, out p_DataOUT, out pStError);
                 pDataOUT = p_DataOUT;
                 return retValue;
             }
