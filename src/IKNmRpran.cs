@@ -1,9 +1,5 @@
 using System;
 using System.Runtime.InteropServices;
-using System.ServiceModel;
-using KactusDiscovery;
-using KNmRpranBD.ServiceReference;
-using Midas;
 
 namespace KNmRpranBD
 {
